@@ -6,7 +6,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using System.Threading;
 using System.Threading.Tasks;
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 using Logging;
 using Quabevel;
 
@@ -137,12 +137,13 @@ namespace PointCloudProcessor
             // The tray icon is the resource declared in App.xaml; balloons from the service go
             // through App.Icon.
             Icon = FindResource("NotifyIcon") as TaskbarIcon;
+            Icon.ForceCreate();
 
             var text = "The Quabevel converter started in a background process.";
             if (EnvConfig.Product != EnvConfig.ProductType.Viewer)
                 text += " You can continue working on your project or close " + EnvConfig.ProductHost + ".";
 
-            Icon.ShowBalloonTip("Converter Started", text, Hardcodet.Wpf.TaskbarNotification.BalloonIcon.Info);
+            Icon.ShowNotification("Converter Started", text, H.NotifyIcon.Core.NotificationIcon.Info);
 
 
             // The arguments also reach the host builder as configuration; the switches above are

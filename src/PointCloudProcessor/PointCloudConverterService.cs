@@ -464,18 +464,18 @@ namespace PointCloudProcessor
             {
                 case JobState.Success:
                     {
-                        App.Icon.ShowBalloonTip("Conversion successful",
+                        App.Icon.ShowNotification("Conversion successful",
                             $"Your point cloud {item.Name} was successfully converted and is ready to use.",
-                            Hardcodet.Wpf.TaskbarNotification.BalloonIcon.Info);
+                            H.NotifyIcon.Core.NotificationIcon.Info);
                     }
                     break;
                 case JobState.Cancelled:
                     break;
                 case JobState.Error:
                     {
-                        App.Icon.ShowBalloonTip("Conversion failed",
+                        App.Icon.ShowNotification("Conversion failed",
                             $"Conversion of the point cloud {item.Name} failed. Please open the point clouds overview to learn more.",
-                            Hardcodet.Wpf.TaskbarNotification.BalloonIcon.Error);
+                            H.NotifyIcon.Core.NotificationIcon.Error);
                     }
                     break;
                 default:
