@@ -29,33 +29,42 @@ namespace PointCloudProcessor
 
         protected override async Task ExecuteAsync(CancellationToken stoppingToken)
         {
-            while (!stoppingToken.IsCancellationRequested)
+            // One pipe for the whole run, disconnected after each request, so that the pipe stays
+            // open between two connections.
+            using (var pipe = new NamedPipeServerStream(ComGUIDs.PipeGUID, PipeDirection.InOut, 1,
+                PipeTransmissionMode.Byte, PipeOptions.Asynchronous))
             {
-                try
+                while (!stoppingToken.IsCancellationRequested)
                 {
-                    using (var pipe = new NamedPipeServerStream(ComGUIDs.PipeGUID, PipeDirection.InOut, 1,
-                        PipeTransmissionMode.Byte, PipeOptions.Asynchronous))
+                    try
                     {
                         await pipe.WaitForConnectionAsync(stoppingToken);
-                        using (var reader = new StreamReader(pipe))
-                        using (var writer = new StreamWriter(pipe) { AutoFlush = true })
+                        try
                         {
-                            var answer = HandleRequest(await reader.ReadLineAsync(stoppingToken));
-                            await writer.WriteLineAsync(JsonSerializer.Serialize(answer));
-                            // The pipe is closed only after the viewer has read the answer and
-                            // disconnected.
-                            await reader.ReadLineAsync(stoppingToken);
+                            using (var reader = new StreamReader(pipe, leaveOpen: true))
+                            using (var writer = new StreamWriter(pipe, leaveOpen: true) { AutoFlush = true })
+                            {
+                                var answer = HandleRequest(await reader.ReadLineAsync(stoppingToken));
+                                await writer.WriteLineAsync(JsonSerializer.Serialize(answer));
+                                // Disconnecting drops what the viewer hasn't read yet, so the
+                                // server waits until the viewer has disconnected.
+                                await reader.ReadLineAsync(stoppingToken);
+                            }
+                        }
+                        finally
+                        {
+                            pipe.Disconnect();
                         }
                     }
-                }
-                catch (OperationCanceledException)
-                {
-                    // The host is stopping.
-                }
-                catch (Exception e)
-                {
-                    LoggingSentry.CaptureExceptionAndMessage(e);
-                    _logger.LogError(e, "Caught Exception while serving a request");
+                    catch (OperationCanceledException)
+                    {
+                        // The host is stopping.
+                    }
+                    catch (Exception e)
+                    {
+                        LoggingSentry.CaptureExceptionAndMessage(e);
+                        _logger.LogError(e, "Caught Exception while serving a request");
+                    }
                 }
             }
 

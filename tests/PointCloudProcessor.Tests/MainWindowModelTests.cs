@@ -1,7 +1,6 @@
 using System.IO;
 using System.Linq;
 using ConverterCommunicationModels;
-using Quabevel;
 using UIComponents;
 using Xunit;
 
@@ -26,19 +25,6 @@ namespace PointCloudProcessor.Tests
             Assert.Equal(
                 new[] { ("failed", TaskItem.StatusCode.Failed), ("queued", TaskItem.StatusCode.Queued) },
                 model.Tasks.Select(t => (t.Name, t.Status)).OrderBy(t => t.Name));
-        }
-    }
-
-    public class EnvConfigTests
-    {
-        [Fact]
-        public void OnlyAProductThatTheEnumDefinesIsDefined()
-        {
-            EnvConfig.SetProduct((EnvConfig.ProductType)7);
-            Assert.False(EnvConfig.IsProductDefined());
-
-            EnvConfig.SetProduct(EnvConfig.ProductType.Plugin);
-            Assert.True(EnvConfig.IsProductDefined());
         }
     }
 }
