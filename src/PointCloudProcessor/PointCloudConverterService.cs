@@ -422,6 +422,8 @@ namespace PointCloudProcessor
                     // Uses the queue's token so that a cancel request for this item can stop it.
                     await ProcessItem(_currentItem, _queue.StoppingToken);
                     _logger.LogInformation("Finished working on " + _currentItem?.Name);
+                    // A finished item is no longer current, so a later stop leaves its report alone.
+                    _currentItem = null;
                     // A fresh token source is needed because a cancelled one stays cancelled.
                     _queue.ResetCancel();
                     autoShutdown = _config.AutoShutdown;
@@ -442,7 +444,8 @@ namespace PointCloudProcessor
         }
 
         /// <summary>
-        /// Reports the current item as Cancelled, which deletes its task file.
+        /// Reports the current item as Cancelled, which deletes its task file, cancels its
+        /// conversion and stops the processing loop.
         /// </summary>
         public override Task StopAsync(CancellationToken token)
         {
@@ -453,7 +456,8 @@ namespace PointCloudProcessor
                 TaskReporting.ReportStatusChange(_currentItem);
             }
 
-            return Task.CompletedTask;
+            _queue.CancelCurrent();
+            return base.StopAsync(token);
         }
 
         // use this method to ensure the dispatcher thread shows the messages
