@@ -437,6 +437,10 @@ namespace PointCloudProcessor
                 {
                     LoggingSentry.CaptureExceptionAndMessage(e);
                     _logger.LogError(e, "Caught Exception while processing");
+                    // Processing ended with an error, so the flag and the cancel token are reset as
+                    // after a finished item.
+                    IsProcessing = false;
+                    _queue.ResetCancel();
                 }
             }
 

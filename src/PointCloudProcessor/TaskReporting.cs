@@ -21,8 +21,16 @@ namespace PointCloudProcessor
             // Successful and cancelled items leave no task file; all other states stay on disk.
             if (item.Status == TaskItem.StatusCode.Success || item.Status == TaskItem.StatusCode.Cancelled)
             {
-                // Deleting a file that doesn't exist is not an error.
-                System.IO.File.Delete(fn);
+                // Deleting a file that doesn't exist is not an error; other delete failures are
+                // ignored like write failures.
+                try
+                {
+                    System.IO.File.Delete(fn);
+                }
+                catch
+                {
+
+                }
                 return;
             }
 
