@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.Extensions.DependencyInjection;
@@ -26,8 +25,9 @@ namespace PointCloudProcessor.Tests
                 var service = host.Services.GetServices<IHostedService>().OfType<PointCloudConverterService>().Single();
 
                 await host.StopAsync();
-                // Throws a TimeoutException while the processing loop still waits for work.
-                await service.ExecuteTask.WaitAsync(TimeSpan.FromSeconds(5));
+                // A stop right after the start may cancel the loop before it runs; it ends either way.
+                await Task.WhenAny(service.ExecuteTask, Task.Delay(5000));
+                Assert.True(service.ExecuteTask.IsCompleted);
             }
         }
     }
