@@ -104,7 +104,7 @@ namespace PointCloudProcessor
 
             var config = new GlobalConfig();
             // Parse the command line arguments
-            var showMainWindow = false;
+            var quietStart = false;
             for (int i = 0; i < e.Args.Length; i++)
             {
                 switch (e.Args[i])
@@ -124,7 +124,7 @@ namespace PointCloudProcessor
                         break;
                     case "/Q":
                         // quiet start: the main window is not opened
-                        showMainWindow = true;
+                        quietStart = true;
                         break;
                 } // switch
             }
@@ -175,7 +175,7 @@ namespace PointCloudProcessor
             // keeps processing.
             var launchTask = Task.Run(() => _host.Run());
 
-            if (!showMainWindow)
+            if (!quietStart)
             {
                 // Not started quietly, so the main window is shown
                 ActivateMainWindow();
