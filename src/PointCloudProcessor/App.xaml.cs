@@ -173,7 +173,7 @@ namespace PointCloudProcessor
 
             // The host runs on a thread pool thread so OnStartup returns and the WPF dispatcher
             // keeps processing.
-            var launchTask = Task.Run(() => _host.Run());
+            Task.Run(() => _host.Run());
 
             if (!quietStart)
             {
