@@ -55,7 +55,7 @@ namespace PointCloudProcessor
                 // instead.
                 if ((await _semaphore.WaitAsync(timeout, cancelled).ConfigureAwait(false)) == false) return null;
 
-                bool success = _queue.TryDequeue(out item);
+                _queue.TryDequeue(out item);
                 lock (_lock)
                 {
                     // A cancelled item uses up its semaphore count, and the loop waits for the
