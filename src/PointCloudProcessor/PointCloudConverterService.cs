@@ -400,8 +400,8 @@ namespace PointCloudProcessor
                 try
                 {
                     // With auto shutdown the wait gives up after 5 seconds without a new item and
-                    // returns null; -1 waits without limit.
-                    _currentItem = await _queue.Dequeue(stoppingToken, autoShutdown ? 5000 : -1);
+                    // returns null; otherwise it waits without limit.
+                    _currentItem = await _queue.Dequeue(stoppingToken, autoShutdown ? 5000 : Timeout.Infinite);
                     if (_currentItem == null)
                     {
                         if (autoShutdown)

@@ -46,7 +46,7 @@ namespace PointCloudProcessor
          When a task is cancelled it still needs to be waken up so it can be removed from the queue
          thus a timeout has been introduced
          */
-        public async Task<TaskItem> Dequeue(CancellationToken cancelled, int timeout = -1)
+        public async Task<TaskItem> Dequeue(CancellationToken cancelled, int timeout = Timeout.Infinite)
         {
             TaskItem item = null;
             do
